@@ -130,7 +130,9 @@ public class GameTests {
 		var (target, near) = (Spawner.enemies[0], Spawner.enemies[1]);
 		var aim = target.transform.position;
 		near.transform.position = aim * -0.5f;
-		var printed = Play($"Mouse_X={MathF.Atan2(aim.x, aim.z) * 180 / MathF.PI}", "Mouse0", "1");
+		var printed = Play($"Mouse_X={MathF.Atan2(aim.x, aim.z) * 180 / MathF.PI}", "Mouse0", "0.1");
+		Assert.True(GameObject.Find("Head").transform.position.y > 1.65f);
+		printed += Play("1");
 		foreach (var line in new[] { "Vibrate", "sound shot", "Instantiate Blood(Clone)", "sound bolt" }) Assert.Contains(line, printed);
 		Assert.Equal(("death", "run"), (State(target), State(near)));
 		Assert.DoesNotContain(target, Spawner.enemies);
