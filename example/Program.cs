@@ -53,7 +53,7 @@ public static class Program {
 
 	static void Menu (){
 		var menu = new GameObject("Menu");
-		menu.AddComponent<MenuScript>().nextScene = "GameScene";
+		menu.AddComponent<MenuScript>();
 		menu.AddComponent<AdBanner>();
 	}
 
@@ -83,9 +83,9 @@ public static class Program {
 		p.rifleHolder = Make("RifleHolder", new Vector3(0.3f, 1.3f, 0.4f), p.head).transform;
 		p.zoomHolder = Make("ZoomHolder", new Vector3(0, 1.5f, 0.3f), p.head).transform;
 		p.rifle = Make("Rifle", p.rifleHolder.position, p.head).transform;
-		p.moveCameras = new List<Camera> { Eye("LeftEye", -0.03f, 0, p.head), Eye("RightEye", 0.03f, 0.5f, p.head) };
-		p.zoomCamera = Eye("ZoomCamera", 0, 0.5f, p.head);
-		p.blackCamera = Eye("BlackCamera", 0, 0, p.head);
+		p.moveCameras = new List<Camera> { Eye("LeftEye", 0, p.head), Eye("RightEye", 0.5f, p.head) };
+		p.zoomCamera = Eye("ZoomCamera", 0.5f, p.head);
+		p.blackCamera = Eye("BlackCamera", 0, p.head);
 		p.zoomScale = new Vector2(5, 30);
 		(p.shootS, p.boltS) = (new AudioClip { name = "shot" }, new AudioClip { name = "bolt" });
 		(p.woodBeffect, p.dirtBeffect, p.bloodBeffect) = (new GameObject("Wood", false), new GameObject("Dirt", false), new GameObject("Blood", false));
@@ -98,9 +98,9 @@ public static class Program {
 		return g;
 	}
 
-	// A camera on one half of the screen, beside the head.
-	static Camera Eye (string name, float side, float left, Transform head){
-		var camera = Make(name, head.position + new Vector3(side, 0, 0), head).AddComponent<Camera>();
+	// A camera on one half of the screen, at the head.
+	static Camera Eye (string name, float left, Transform head){
+		var camera = Make(name, head.position, head).AddComponent<Camera>();
 		camera.rect = new Rect { x = left, width = 0.5f, height = 1 };
 		return camera;
 	}

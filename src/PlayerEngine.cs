@@ -183,13 +183,13 @@ public class PlayerEngine : MonoBehaviour {
 			Ray ray = zoomCamera.ScreenPointToRay(new Vector3(Screen.width/4f*3, Screen.height/2f, 0));
 			RaycastHit hit;
 
-			// If nothing is hit within 50 units, the ray restarts at 50 units, rotated 1 degree
-			// about the world x axis, for up to 800 more.
+			// If nothing is hit within 50 units, the ray restarts at 50 units, turned 1 degree
+			// down, for up to 800 more.
 			if (Physics.Raycast(ray, out hit,50)){
 				StartCoroutine(BulletSimulation(hit.point,ray));
 			}
 			else {
-				Vector3 direction = Quaternion.Euler(1f, 0, 0) * ray.direction;
+				Vector3 direction = Quaternion.LookRotation(ray.direction) * Quaternion.Euler(1f, 0, 0) * Vector3.forward;
 				ray = new Ray(ray.GetPoint(50), direction);
 
 				if (Physics.Raycast(ray, out hit,800)){
@@ -236,7 +236,7 @@ public class PlayerEngine : MonoBehaviour {
 		}
 		else {
 
-			Vector3 direction = Quaternion.Euler(1f, 0, 0) * ray.direction;
+			Vector3 direction = Quaternion.LookRotation(ray.direction) * Quaternion.Euler(1f, 0, 0) * Vector3.forward;
 			ray = new Ray(ray.GetPoint(50), direction);
 
 			if (Physics.Raycast(ray, out hit,800)){
@@ -245,6 +245,9 @@ public class PlayerEngine : MonoBehaviour {
 					Destroy(b, 3f);
 				}
 				else if (hit.transform.tag == "Enemy") {
+					if (enemySpawner.enemies.Contains(hit.transform.gameObject)){
+						hit.transform.SendMessage("Death");
+					}
 					GameObject b = Instantiate(bloodBeffect, hitPoint, Quaternion.LookRotation(-ray.direction)) as GameObject;			
 					Destroy(b, 3f);
 				}

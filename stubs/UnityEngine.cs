@@ -22,6 +22,7 @@ public struct Vector3 {
 	public static Vector3 zero => new Vector3();
 	public static Vector3 up => new Vector3(0, 1, 0);
 	public static Vector3 down => new Vector3(0, -1, 0);
+	public static Vector3 forward => new Vector3(0, 0, 1);
 	public static Vector3 operator + (Vector3 a, Vector3 b) => (N.Vector3)a + (N.Vector3)b;
 	public static Vector3 operator - (Vector3 a, Vector3 b) => (N.Vector3)a - (N.Vector3)b;
 	public static Vector3 operator - (Vector3 a) => -(N.Vector3)a;
@@ -124,14 +125,11 @@ public class GameObject : Object {
 	public T GetComponent<T> () => components.OfType<T>().FirstOrDefault();
 
 	public void SendMessage (string method, object value = null, SendMessageOptions options = default){
-		bool received = false;
 		foreach (var c in components.ToList()){
 			var m = c.GetType().GetMethod(method, Engine.Members);
 			if (m == null) continue;
-			received = true;
 			m.Invoke(c, m.GetParameters().Length == 1 ? new[] { value } : null);
 		}
-		if (!received && options == SendMessageOptions.RequireReceiver) Console.WriteLine($"{name}: no receiver for {method}");
 	}
 
 	public static GameObject Find (string name) => Engine.scene.Find(g => g.name == name);

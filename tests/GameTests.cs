@@ -136,6 +136,11 @@ public class GameTests {
 		foreach (var line in new[] { "Vibrate", "sound shot", "Instantiate Blood(Clone)", "sound bolt" }) Assert.Contains(line, printed);
 		Assert.Equal(("death", "run"), (State(target), State(near)));
 		Assert.DoesNotContain(target, Spawner.enemies);
+		var far = Spawner.enemies[1];
+		Play("1");
+		far.transform.position = aim * 1.5f;
+		Play("Mouse0", "1");
+		Assert.Equal("death", State(far));
 	}
 
 	[Fact]
